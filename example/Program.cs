@@ -67,6 +67,8 @@ internal class Program
 
 		Console.Write("3  measuring: {0}", configuration.IsMeasuring);
 		configuration.PostStartAcquisition();
+		Console.Write(" -> {0}", configuration.IsMeasuring);
+		configuration.PostStopAcquisition();
 		Console.WriteLine(" -> {0}", configuration.IsMeasuring);
 	}
 }

@@ -72,7 +72,7 @@ namespace Video
 		public void PreStartAcquisition() { }              
 		public void PostStartAcquisition() { this.isMeasuring = true; }            
 		public void PreStopAcquisition() { }              
-		public void PostStopAcquisition() { }             
+		public void PostStopAcquisition() { this.isMeasuring = false; }
 		
 	};
 	

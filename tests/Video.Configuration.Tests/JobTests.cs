@@ -70,11 +70,13 @@ namespace Video.Configuration.Tests
 		}
 
 		[Fact]
-		public void Job3_PostStartAcquisitionStartsMeasuring()
+		public void Job3_AcquisitionStartAndStopSetMeasuring()
 		{
 			Assert.False(this.configuration.IsMeasuring);
 			this.configuration.PostStartAcquisition();
 			Assert.True(this.configuration.IsMeasuring);
+			this.configuration.PostStopAcquisition();
+			Assert.False(this.configuration.IsMeasuring);
 		}
 
 		[Fact]
