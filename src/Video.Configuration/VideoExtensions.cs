@@ -111,30 +111,30 @@ namespace Video
 			get
 			{
 				List<IMalNodeExtension> list = MalNode.ParentMalNode.ChildExtensionList;
-				ushort ext = (ushort)(PortNumberBase - 1);
-				ushort result = 0;
-				foreach (IMalNodeExtension ext2 in list)
+				ushort port = (ushort)(PortNumberBase - 1);
+				ushort index = 0;
+				foreach (IMalNodeExtension extension in list)
 				{
-					if (ext2 is VideoConnectorVideoExtender)
+					if (extension is VideoConnectorVideoExtender)
 					{
-						result++;
-						if (ext2 == this)
+						index++;
+						if (extension == this)
 						{
 							break;
 						}
 					}
 				}
 
-				if (result > 0)
+				if (index > 0)
 				{
-					ext += result;
+					port += index;
 				}
 				else
 				{
-					ext = 0;
+					port = 0;
 				}
 
-				return ext;
+				return port;
 			}
 		}
 	}
@@ -221,32 +221,32 @@ namespace Video
 		{
 			int resWidth = 0;
 			int resHeight = 0;
-			byte mod = 0;
+			byte quality = 0;
 			ushort val = newValue;
 			switch (val)
 			{
 				case 0:
 					resWidth = 320;
 					resHeight = 240;
-					mod = 50;
+					quality = 50;
 					break;
 				case 1:
 					resWidth = 160;
 					resHeight = 120;
-					mod = 40;
+					quality = 40;
 					malNode.SampleRate = 10;
 					break;
 				case 2:
 					resWidth = 640;
 					resHeight = 480;
-					mod = 60;
+					quality = 60;
 					break;
 				default:
 					return;
 			}
 			malNode.SetParameter("resolutionWidth", resWidth);
 			malNode.SetParameter("resolutionHeight", resHeight);
-			malNode.SetParameter("jpegQuality", mod);
+			malNode.SetParameter("jpegQuality", quality);
 			CalcDataRate(resWidth, resHeight, (byte)malNode.GetParameter("jpegQuality"), malNode.SampleRate);
 		}
 
@@ -291,24 +291,24 @@ namespace Video
 			CalcDataRate((int)malNode.GetParameter("resolutionWidth"), (int)malNode.GetParameter("resolutionHeight"), (byte)malNode.GetParameter("jpegQuality"), newValue);
 		}
 
-		private void CalcDataRate(int width, int height, byte compression, double sampleRate)
+		private void CalcDataRate(int width, int height, byte quality, double sampleRate)
 		{
 			double multiplier;
-			if (compression > 90)
+			if (quality > 90)
 			{
-				multiplier = 0.005 * compression - 0.1;
+				multiplier = 0.005 * quality - 0.1;
 			}
-			else if (compression >= 50)
+			else if (quality >= 50)
 			{
-				multiplier = 0.003 * compression - 0.1;
+				multiplier = 0.003 * quality - 0.1;
 			}
-			else if (compression >= 10)
+			else if (quality >= 10)
 			{
-				multiplier = 0.00075 * compression + 0.0125;
+				multiplier = 0.00075 * quality + 0.0125;
 			}
 			else
 			{
-				multiplier = (0.1 / 90.0 * compression + 0.8 / 90.0);
+				multiplier = (0.1 / 90.0 * quality + 0.8 / 90.0);
 			}
 
 			double dataRate = width * height * 3 * multiplier * sampleRate / 1024;
@@ -459,11 +459,11 @@ namespace Video
 				{
 					if (node != null)
 					{
-						VideoSystemUSBCamera e = node.Extension as VideoSystemUSBCamera;
-						if ((e != null) && e.MalNode != null
-							&& e.listVideoFormatsEnabled)
+						VideoSystemUSBCamera camera = node.Extension as VideoSystemUSBCamera;
+						if ((camera != null) && camera.MalNode != null
+							&& camera.listVideoFormatsEnabled)
 						{
-							messageBuffer = Encoding.ASCII.GetBytes(e.UniqueIdString);
+							messageBuffer = Encoding.ASCII.GetBytes(camera.UniqueIdString);
 							messageLength = Convert.ToUInt16(messageBuffer.Length);
 							node.ExecuteCommand(CommandId.ListAvailableFormats, messageLength, messageBuffer);
 						}
