@@ -111,7 +111,7 @@ namespace Video
 			get
 			{
 				List<IMalNodeExtension> list = MalNode.ParentMalNode.ChildExtensionList;
-				ushort port = (ushort)(PortNumberBase - 1);
+				ushort port = PortNumberBase - 1;
 				ushort index = 0;
 				foreach (IMalNodeExtension extension in list)
 				{
@@ -179,14 +179,12 @@ namespace Video
 		{
 			get
 			{
-				double fR = malNode.SampleRate;
-				return fR;
+				return malNode.SampleRate;
 			}
 			set
 			{
-				string tmp = (string)value;
 				double val;
-				if (double.TryParse(tmp, out val) == true)
+				if (double.TryParse((string)value, out val))
 				{
 					malNode.SampleRate = val;
 				}
@@ -197,8 +195,7 @@ namespace Video
 		{
 			get
 			{
-				string info = string.Format(Video.Configuration.Properties.Resources.FPS_STRING, malNode.SampleRate);
-				return info;
+				return string.Format(Resources.FPS_STRING, malNode.SampleRate);
 			}
 		}
 
@@ -207,10 +204,8 @@ namespace Video
 		{
 			get
 			{
-				bool visible = false;
 				IMalPacket packet = this.MalNode as IMalPacket;
-				visible = (((IMalChannel)packet).DataType != MalDataType.CoaxPressel);
-				return visible;
+				return ((IMalChannel)packet).DataType != MalDataType.CoaxPressel;
 			}
 		}
 	}
@@ -222,8 +217,7 @@ namespace Video
 			int resWidth = 0;
 			int resHeight = 0;
 			byte quality = 0;
-			ushort val = newValue;
-			switch (val)
+			switch (newValue)
 			{
 				case 0:
 					resWidth = 320;
@@ -281,7 +275,7 @@ namespace Video
 			CalcDataRate((int)malNode.GetParameter("resolutionWidth"), (int)malNode.GetParameter("resolutionHeight"), newValue, malNode.SampleRate);
 			if (qualityInformation)
 			{
-				malNode.AddStatusExclamation(Video.Configuration.Properties.Resources.QUALITY_INFORMATION);
+				malNode.AddStatusExclamation(Resources.QUALITY_INFORMATION);
 				qualityInformation = false;
 			}
 		}
@@ -340,7 +334,7 @@ namespace Video
 				string info = string.Empty;
 				if (MalNode != null && MalNode.MalSystem != null)
 				{
-					VideoSystemIPCamera camera = ((IMalNode)MalNode.MalSystem).Extension as VideoSystemIPCamera;
+					VideoSystemIPCamera camera = MalNode.MalSystem.Extension as VideoSystemIPCamera;
 					if (camera != null)
 					{
 						string ipAddressString = string.Empty;
