@@ -31,41 +31,41 @@ internal class Program
 		VideoConnectorVideoExtender portA = new Node("Port A", extenderNode).Attach(new VideoConnectorVideoExtender());
 		VideoConnectorVideoExtender portB = new Node("Port B", extenderNode).Attach(new VideoConnectorVideoExtender());
 
-		Console.WriteLine("1  configuration: trace \"{0}\", last non-temporary is this one: {1}", configurationNode.Traces.Single(), VideoConfiguration.GetLastNonTemporaryMalConfiguration() == configurationNode);
+		Console.WriteLine("configuration: trace \"{0}\", last non-temporary is this one: {1}", configurationNode.Traces.Single(), VideoConfiguration.GetLastNonTemporaryMalConfiguration() == configurationNode);
 
 		usbCamera.InitAfterUserCreate();
 		ipCamera.InitAfterUserCreate();
-		Console.WriteLine("4  created: \"{0}\", \"{1}\"", usbChannelNode.Name, ipChannelNode.Name);
+		Console.WriteLine("created: \"{0}\", \"{1}\"", usbChannelNode.Name, ipChannelNode.Name);
 
-		Console.WriteLine("13 list formats enabled: {0}; before hardware init returns \"{1}\", status \"{2}\"", usbCamera.listVideoFormatsEnabled, usbCamera.listVideoFormats(new IMalNode[] { usbNode }), usbNode.StatusInformation.Single());
+		Console.WriteLine("list formats enabled: {0}; before hardware init returns \"{1}\", status \"{2}\"", usbCamera.listVideoFormatsEnabled, usbCamera.listVideoFormats(new IMalNode[] { usbNode }), usbNode.StatusInformation.Single());
 		configuration.PostInitHardware();
-		Console.WriteLine("2  hardware initialised");
+		Console.WriteLine("hardware initialised");
 		string listed = usbCamera.listVideoFormats(new IMalNode[] { usbNode });
 		(uint Id, ushort Length, byte[] Data) command = usbNode.Commands.Single();
-		Console.WriteLine("13 after hardware init returns \"{0}\", command 0x{1:X8}, length {2}, bytes {3}", listed, command.Id, command.Length, BitConverter.ToString(command.Data));
+		Console.WriteLine("after hardware init returns \"{0}\", command 0x{1:X8}, length {2}, bytes {3}", listed, command.Id, command.Length, BitConverter.ToString(command.Data));
 
 		usbChannel.frameRate = "25";
 		usbChannel.frameRate = "fast";
-		Console.WriteLine("6  frame rate {0}, info \"{1}\"", usbChannel.frameRate, usbChannel.frameRateInfo);
+		Console.WriteLine("frame rate {0}, info \"{1}\"", usbChannel.frameRate, usbChannel.frameRateInfo);
 
 		usbChannel.ModeChanged(2);
-		Console.WriteLine("8  mode 2: {0}x{1}, quality {2}, data rate {3}", usbChannelNode.GetParameter("resolutionWidth"), usbChannelNode.GetParameter("resolutionHeight"), usbChannelNode.GetParameter("jpegQuality"), usbChannelNode.GetParameter("dataRate"));
+		Console.WriteLine("mode 2: {0}x{1}, quality {2}, data rate {3}", usbChannelNode.GetParameter("resolutionWidth"), usbChannelNode.GetParameter("resolutionHeight"), usbChannelNode.GetParameter("jpegQuality"), usbChannelNode.GetParameter("dataRate"));
 
 		usbChannelNode.SampleRate = 30;
 		usbChannel.SampleRateChanged(30);
-		Console.WriteLine("9  at 30 fps: data rate {0}", usbChannelNode.GetParameter("dataRate"));
+		Console.WriteLine("at 30 fps: data rate {0}", usbChannelNode.GetParameter("dataRate"));
 
 		usbChannel.JpegQualityChanging(96);
 		usbChannelNode.SetParameter("jpegQuality", (byte)96);
 		usbChannel.JpegQualityChanged(96);
-		Console.WriteLine("10 quality 96: data rate {0}, status exclamation \"{1}\"", usbChannelNode.GetParameter("dataRate"), usbChannelNode.StatusExclamations.Single());
+		Console.WriteLine("quality 96: data rate {0}, status exclamation \"{1}\"", usbChannelNode.GetParameter("dataRate"), usbChannelNode.StatusExclamations.Single());
 
-		Console.WriteLine("7  image settings visible: USB channel {0}, CoaxPressel channel {1}", usbChannel.IsImageSettingsVisible, ipChannel.IsImageSettingsVisible);
-		Console.WriteLine("11 stream source: \"{0}\"", ipChannel.steamSourceInfo);
-		Console.WriteLine("5  extender ports: {0}, {1}", portA.portNumber, portB.portNumber);
-		Console.WriteLine("12 editable ip address/authentication: IP camera {0}/{1}, video extender {2}/{3}", ipCamera.ipAddressEditable, ipCamera.authenticationEditable, extender.ipAddressEditable, extender.authenticationEditable);
+		Console.WriteLine("image settings visible: USB channel {0}, CoaxPressel channel {1}", usbChannel.IsImageSettingsVisible, ipChannel.IsImageSettingsVisible);
+		Console.WriteLine("stream source: \"{0}\"", ipChannel.steamSourceInfo);
+		Console.WriteLine("extender ports: {0}, {1}", portA.portNumber, portB.portNumber);
+		Console.WriteLine("editable ip address/authentication: IP camera {0}/{1}, video extender {2}/{3}", ipCamera.ipAddressEditable, ipCamera.authenticationEditable, extender.ipAddressEditable, extender.authenticationEditable);
 
-		Console.Write("3  measuring: {0}", configuration.IsMeasuring);
+		Console.Write("measuring: {0}", configuration.IsMeasuring);
 		configuration.PostStartAcquisition();
 		Console.Write(" -> {0}", configuration.IsMeasuring);
 		configuration.PostStopAcquisition();

@@ -6,7 +6,7 @@ using Xunit;
 namespace Video.Configuration.Tests
 {
 	// One class: VideoConfiguration keeps the last non-temporary configuration in a static field.
-	public class JobTests
+	public class ExtensionTests
 	{
 		private const string ListRequiresInit = "To list available video formats, the hardware must be initialized.";
 		private const string QualityInformation = "Storing a video of a quality higher than 95 results in a file size and data traffic increase which is not acceptable under normal operating conditions.";
@@ -14,7 +14,7 @@ namespace Video.Configuration.Tests
 		private readonly ConfigurationNode configurationNode = new ConfigurationNode("Configuration", false);
 		private readonly VideoConfiguration configuration;
 
-		public JobTests()
+		public ExtensionTests()
 		{
 			this.configuration = this.configurationNode.Attach(new VideoConfiguration());
 		}
@@ -43,7 +43,7 @@ namespace Video.Configuration.Tests
 		}
 
 		[Fact]
-		public void Job1_ConfigurationRegistered_TemporaryLeavesLastInPlace()
+		public void ConfigurationRegistered_TemporaryLeavesLastInPlace()
 		{
 			Assert.Equal(new[] { "DIAGNOSTICS mode" }, this.configurationNode.Traces);
 			Assert.Same(this.configurationNode, VideoConfiguration.GetLastNonTemporaryMalConfiguration());
@@ -55,7 +55,7 @@ namespace Video.Configuration.Tests
 		}
 
 		[Fact]
-		public void Job2_PostInitHardwareReachesEveryVideoSystem()
+		public void PostInitHardwareReachesEveryVideoSystem()
 		{
 			VideoSystemUSBCamera first = new VideoSystemUSBCamera();
 			VideoSystemUSBCamera second = new VideoSystemUSBCamera();
@@ -70,7 +70,7 @@ namespace Video.Configuration.Tests
 		}
 
 		[Fact]
-		public void Job3_AcquisitionStartAndStopSetMeasuring()
+		public void AcquisitionStartAndStopSetMeasuring()
 		{
 			Assert.False(this.configuration.IsMeasuring);
 			this.configuration.PostStartAcquisition();
@@ -80,7 +80,7 @@ namespace Video.Configuration.Tests
 		}
 
 		[Fact]
-		public void Job4_InitAfterUserCreateRenamesChannels()
+		public void InitAfterUserCreateRenamesChannels()
 		{
 			ChannelNode usbChannelNode;
 			UsbChannel(out usbChannelNode);
@@ -100,7 +100,7 @@ namespace Video.Configuration.Tests
 		}
 
 		[Fact]
-		public void Job5_ExtenderPortsCountOnlyExtenderConnectors()
+		public void ExtenderPortsCountOnlyExtenderConnectors()
 		{
 			Node extenderNode = AddSystem("Extender", new VideoSystemVideoExtender());
 			new Node("Other", extenderNode).Attach(new VideoConnectorIPCamera());
@@ -112,7 +112,7 @@ namespace Video.Configuration.Tests
 		}
 
 		[Fact]
-		public void Job6_FrameRateFromNumberOnly()
+		public void FrameRateFromNumberOnly()
 		{
 			ChannelNode node;
 			VideoChannel channel = UsbChannel(out node);
@@ -126,7 +126,7 @@ namespace Video.Configuration.Tests
 		}
 
 		[Fact]
-		public void Job7_ImageSettingsHiddenForCoaxPressel()
+		public void ImageSettingsHiddenForCoaxPressel()
 		{
 			Node system = AddSystem("USB camera", new VideoSystemUSBCamera());
 			Assert.True(new ChannelNode("Video", system, MalDataType.Video).Attach(new VideoChannel()).IsImageSettingsVisible);
@@ -137,7 +137,7 @@ namespace Video.Configuration.Tests
 		[InlineData(0, 320, 240, 50, 25.0, 281.25)]
 		[InlineData(1, 160, 120, 40, 10.0, 23.90625)]
 		[InlineData(2, 640, 480, 60, 25.0, 1800.0)]
-		public void Job8_ModeSetsResolutionQualityAndDataRate(int mode, int width, int height, int quality, double rate, double dataRate)
+		public void ModeSetsResolutionQualityAndDataRate(int mode, int width, int height, int quality, double rate, double dataRate)
 		{
 			ChannelNode node;
 			VideoChannel channel = UsbChannel(out node);
@@ -152,7 +152,7 @@ namespace Video.Configuration.Tests
 		}
 
 		[Fact]
-		public void Job8_UnknownModeChangesNothing()
+		public void UnknownModeChangesNothing()
 		{
 			ChannelNode node;
 			UsbChannel(out node).ModeChanged(3);
@@ -162,7 +162,7 @@ namespace Video.Configuration.Tests
 		}
 
 		[Fact]
-		public void Job9_EachChangeRecalculatesDataRateWithItsNewValue()
+		public void EachChangeRecalculatesDataRateWithItsNewValue()
 		{
 			ChannelNode node;
 			VideoChannel channel = UsbChannel(out node);
@@ -182,7 +182,7 @@ namespace Video.Configuration.Tests
 		[InlineData(49, 110.8125)]
 		[InlineData(10, 45.0)]
 		[InlineData(9, 42.5)]
-		public void Job9_QualityBandEdges(int quality, double dataRate)
+		public void QualityBandEdges(int quality, double dataRate)
 		{
 			ChannelNode node;
 			UsbChannel(out node).JpegQualityChanged((byte)quality);
@@ -190,7 +190,7 @@ namespace Video.Configuration.Tests
 		}
 
 		[Fact]
-		public void Job10_RaisingQualityAbove95WarnsOnce()
+		public void RaisingQualityAbove95WarnsOnce()
 		{
 			ChannelNode node;
 			VideoChannel channel = UsbChannel(out node);
@@ -204,7 +204,7 @@ namespace Video.Configuration.Tests
 		[InlineData(95, 95, 1)]
 		[InlineData(96, 97, 0)]
 		[InlineData(60, 94, 0)]
-		public void Job10_WarningOnlyWhenCrossing95(int oldQuality, int newQuality, int warnings)
+		public void WarningOnlyWhenCrossing95(int oldQuality, int newQuality, int warnings)
 		{
 			ChannelNode node;
 			VideoChannel channel = UsbChannel(out node);
@@ -215,7 +215,7 @@ namespace Video.Configuration.Tests
 		}
 
 		[Fact]
-		public void Job11_StreamSourceIsTheIpCameraAddress()
+		public void StreamSourceIsTheIpCameraAddress()
 		{
 			Node cameraNode = AddSystem("IP camera", new VideoSystemIPCamera());
 			cameraNode.SetParameter(VideoSystemIPCamera.PARAMETER_IP_ADDRESS, 0x7F010203u);
@@ -228,7 +228,7 @@ namespace Video.Configuration.Tests
 		}
 
 		[Fact]
-		public void Job12_ExtenderSettingsAreNotEditable()
+		public void ExtenderSettingsAreNotEditable()
 		{
 			VideoSystemIPCamera camera = new VideoSystemIPCamera();
 			VideoSystemVideoExtender extender = new VideoSystemVideoExtender();
@@ -239,7 +239,7 @@ namespace Video.Configuration.Tests
 		}
 
 		[Fact]
-		public void Job13_ListVideoFormatsBeforeAndAfterHardwareInit()
+		public void ListVideoFormatsBeforeAndAfterHardwareInit()
 		{
 			VideoSystemUSBCamera camera = new VideoSystemUSBCamera();
 			Node cameraNode = AddSystem("USB camera", camera);
